@@ -185,7 +185,7 @@ public class Modules_Basic_dw_Basic_dw_mnt_05 : ProjBasePage
                                 break;
                         }
                         
-                        strItem = "<input type='text' id='txt" + sName + "' " + sValue + sTextMaxLength + stype + reg + " class='param' " + width + style + disabled + needStyle + "/>";
+                        strItem = "<input type='text' id='txt" + sName + "' " + sValue + sTextMaxLength + stype + reg + " class='param" + needStyle + "' " + width + style + disabled + "/>";
                         break;
                     default :
                         break;
@@ -227,7 +227,7 @@ public class Modules_Basic_dw_Basic_dw_mnt_05 : ProjBasePage
         string needStyle = bneeded ? " needed" : "";
         string sother = bother ? " other='true'" : "";
         string othermaxlength = iothermaxlength > 0 ? " othermaxlength='" + iothermaxlength + "'" : "";
-        sbRadioHtml.Append("<div id='div" + strID + "' class='inlineblock param' custom='radio' " + sother + othermaxlength + disabled + needStyle + ">");
+        sbRadioHtml.Append("<div id='div" + strID + "' class='inlineblock param" + needStyle + "' custom='radio' " + sother + othermaxlength + disabled + ">");
 
         foreach (DataRow drI in dtType.Rows)
         {

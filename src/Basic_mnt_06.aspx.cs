@@ -131,6 +131,13 @@ public class Modules_Basic_mnt_Basic_mnt_06 : ProjBasePage
                 Response.End();
                 return;
 
+            // 驗證清單
+            case "qryMap":
+                Response.Clear();
+                Response.Write(GetMapHtml(m_Value));
+                Response.End();
+                return;
+
             default:
                 break;
         }
