@@ -19,9 +19,10 @@ install() {
 
 stop() {
     for p in nginx mono db; do
-        [ -f $RUN/$p.pid ] && kill "$(cat $RUN/$p.pid)" 2>/dev/null || true
+        pid=$(cat $RUN/$p.pid 2>/dev/null) || continue
+        kill $pid 2>/dev/null || true
+        for _ in $(seq 100); do ps -o stat= -p $pid | grep -q '^[^Z]' || break; sleep 0.2; done
     done
-    sleep 1
     rm -rf $RUN
 }
 
