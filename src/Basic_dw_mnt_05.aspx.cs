@@ -251,7 +251,7 @@ public class Modules_Basic_dw_Basic_dw_mnt_05 : ProjBasePage
             othermaxlength = iothermaxlength > 0 ? " maxlength='" + iothermaxlength + "'" : "";
             sbRadioHtml.Append("<div class='inlineblock rightspace'>");
             sbRadioHtml.Append("<input type='radio' name='div" + strID + "' id='radio_div" + strID + "_other' " + sValue + disabled + ">");
-            sbRadioHtml.Append("<input mainid='radio_div" + strID + "_other' class='other' type='text' value='" + strSelectValue + "' " + othermaxlength + (bdisabled ? " disabled='disabled'" : "") + " maxlength='" + iothermaxlength + "'>");
+            sbRadioHtml.Append("<input mainid='radio_div" + strID + "_other' class='other' type='text' value='" + (sValue == "" ? "" : strSelectValue) + "' " + othermaxlength + (bdisabled ? " disabled='disabled'" : "") + " maxlength='" + iothermaxlength + "'>");
             sbRadioHtml.Append("</div>");
         }
         sbRadioHtml.Append("</div>");

@@ -159,6 +159,7 @@ public class JobTests
         Assert.Contains("checked='checked'", Tag(f, "radio_divSGY_Anesthesia_Record_Anesthesia_Type_other"));
         Assert.Contains("value='Epidural'", Regex.Match(f, "<input mainid='radio_divSGY_Anesthesia_Record_Anesthesia_Type_other'[^>]*>").Value);
         Assert.DoesNotContain("checked", Tag(f, "radio_divSGY_Pre_Assessment_Smoking_other"));
+        Assert.Contains("value=''", Regex.Match(f, "<input mainid='radio_divSGY_Pre_Assessment_Smoking_other'[^>]*>").Value);
         Assert.DoesNotContain("ASA_Class_other", f);
     }
 
