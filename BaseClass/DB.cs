@@ -83,8 +83,6 @@ namespace BaseClass.Data
         /// </summary>
         public static void CreatEmptyRow(ref DataRow dr, DataTable dt)
         {
-            if (dr == null)
-                dr = dt.NewRow();
             dt.Rows.Add(dr);
         }
 
