@@ -24,6 +24,6 @@ insert into SYS_WORDTYPE values
 
 insert into SYS_COMPETENCE values ('nurse', 'Q,V'), ('clerk', 'Q,');
 
-insert into SGY_Pre_Assessment values (1, '2', 'N', 62.5, null), (2, '3', null, null, null);
+insert into SGY_Pre_Assessment values (1, '2', 'N', 62.5, null), (2, '3', 'Pipe, ''rarely''', null, null);
 insert into SGY_Anesthesia_Record values (1, 'Epidural', 350, '2026-11-02 08:30:00');
-insert into SGY_Recovery values (1, 3, 'Stable');
+insert into SGY_Recovery values (1, 3, 'Stable'), (2, null, 'Pt''s pain <3 at rest');

@@ -170,7 +170,7 @@ public class Modules_Basic_dw_Basic_dw_mnt_05 : ProjBasePage
                             " maxlength='" + (drvI["CP_TEXTLENGTH"].ToString() == "" ?
                             drvI["SYS_COLLEN"].ToString() :
                             drvI["CP_TEXTLENGTH"].ToString()) + "'";
-                        string sValue = " value='" + drSurgeryDef[sName] + "'";
+                        string sValue = " value='" + System.Web.HttpUtility.HtmlAttributeEncode(drSurgeryDef[sName].ToString()) + "'";
                         stype = " custom='" + stype + "'";
                         switch(drvI["CP_COLUMNNAME"].ToString())
                         {
@@ -178,7 +178,7 @@ public class Modules_Basic_dw_Basic_dw_mnt_05 : ProjBasePage
                             case "Operative_No" :
                             case "Examine_No" :
                                 // 手術編號
-                                sValue = " value='" + drSurgeryDef["SM_OPERATIVENO"] + "'";
+                                sValue = " value='" + System.Web.HttpUtility.HtmlAttributeEncode(drSurgeryDef["SM_OPERATIVENO"].ToString()) + "'";
                                 disabled = " disabled='disabled'";
                                 break;
                             default :
@@ -251,7 +251,7 @@ public class Modules_Basic_dw_Basic_dw_mnt_05 : ProjBasePage
             othermaxlength = iothermaxlength > 0 ? " maxlength='" + iothermaxlength + "'" : "";
             sbRadioHtml.Append("<div class='inlineblock rightspace'>");
             sbRadioHtml.Append("<input type='radio' name='div" + strID + "' id='radio_div" + strID + "_other' " + sValue + disabled + ">");
-            sbRadioHtml.Append("<input mainid='radio_div" + strID + "_other' class='other' type='text' value='" + (sValue == "" ? "" : strSelectValue) + "' " + othermaxlength + (bdisabled ? " disabled='disabled'" : "") + " maxlength='" + iothermaxlength + "'>");
+            sbRadioHtml.Append("<input mainid='radio_div" + strID + "_other' class='other' type='text' value='" + (sValue == "" ? "" : System.Web.HttpUtility.HtmlAttributeEncode(strSelectValue)) + "' " + othermaxlength + (bdisabled ? " disabled='disabled'" : "") + " maxlength='" + iothermaxlength + "'>");
             sbRadioHtml.Append("</div>");
         }
         sbRadioHtml.Append("</div>");

@@ -64,6 +64,8 @@ public class JobTests
         Assert.Contains("linkid='divSGYRecovery'", f);
         Assert.DoesNotContain("AnesthesiaRecord", f);
         Assert.Contains("checked='checked'", Tag(f, "radio_divSGY_Pre_Assessment_ASA_Class_{l10n_Word_BSC.ASA_3}"));
+        Assert.Contains("value='Pt&#39;s pain &lt;3 at rest'", Tag(f, "txtSGY_Recovery_Note"));
+        Assert.Contains("value='Pipe, &#39;rarely&#39;'", Regex.Match(f, "<input mainid='radio_divSGY_Pre_Assessment_Smoking_other'[^>]*>").Value);
     }
 
     [Fact]
