@@ -73,7 +73,7 @@ public class Modules_Basic_dw_Basic_dw_mnt_05 : ProjBasePage
         // 判斷狀態
         dtReturn = m_Basic.GetSurgeryColumns(sSurgeryID, ref dtItem);
 
-        // 找出不顯示的table
+        // 找出已驗證的table
         string sReturn = m_Basic.GetVerifyTables(m_HOSPITAL_ID, m_TransID, m_OperativeNo);
 
         // 取得資料
@@ -91,11 +91,11 @@ public class Modules_Basic_dw_Basic_dw_mnt_05 : ProjBasePage
 
         foreach (DataRow drI in dtItem.Rows)
         {
-            // 判斷是否不顯示
-            bool bdisplay = false;
+            // 判斷是否停用
+            bool bdisabled = false;
             if (("," + sReturn + ",").Contains("," + drI["CP_TABLENAME"].ToString() + ","))
             {
-                bdisplay = true;
+                bdisabled = true;
             }
 
             DataView dv = dtReturn.DefaultView;
@@ -122,7 +122,7 @@ public class Modules_Basic_dw_Basic_dw_mnt_05 : ProjBasePage
                 // 第2格：item
                 string strItem = "";
                 string sName = drvI["CP_TABLENAME"] + "_" + drvI["CP_COLUMNNAME"];
-                string disabled = bdisplay ? " disabled='disabled'" : "";
+                string disabled = bdisabled ? " disabled='disabled'" : "";
                 string needStyle = drvI["CP_ISNULL"].ToString().ToLower() == "n" ? " needed" : "";
                 switch (drvI["CP_TYPE"].ToString())
                 {
@@ -130,11 +130,10 @@ public class Modules_Basic_dw_Basic_dw_mnt_05 : ProjBasePage
                         // 建立選項design時系統代號做查詢條件
                         {
                             string strWordType = drvI["CP_COLUMNREFCODE"].ToString();
-                            bool bdis = bdisplay;
                             bool bneeded = drvI["CP_ISNULL"].ToString().ToLower() == "n";
                             bool bother = drvI["CP_OTHER"].ToString().ToLower() == "y";
                             int iothermaxlength = drvI["CP_OTHERLENGTH"].ToString() == "" ? 0 : System.Convert.ToInt16(drvI["CP_OTHERLENGTH"]);
-                            strItem = GetRadioHtml(sName, strWordType, bdis, bneeded, bother, iothermaxlength, drSurgeryDef[sName].ToString());
+                            strItem = GetRadioHtml(sName, strWordType, bdisabled, bneeded, bother, iothermaxlength, drSurgeryDef[sName].ToString());
                         }
                         break;
                     case "2" : // textbox
@@ -222,7 +221,7 @@ public class Modules_Basic_dw_Basic_dw_mnt_05 : ProjBasePage
         StringBuilder sbRadioHtml = new StringBuilder();
         DataTable dtType = ProjSettings.GetWordTypeTable("BSC", strType); 
 
-        string sLang, sValue;
+        string sLang, sChecked;
         string disabled = bdisabled ? " disabled='disabled'" : "";
         string needStyle = bneeded ? " needed" : "";
         string sother = bother ? " other='true'" : "";
@@ -236,22 +235,22 @@ public class Modules_Basic_dw_Basic_dw_mnt_05 : ProjBasePage
 
             sLang = "{l10n_Word_BSC." + strType + "_" + drI["value"] + "}";
 
-            sValue = drI["value"].ToString() == strSelectValue ? " checked='checked'" : "";
+            sChecked = drI["value"].ToString() == strSelectValue ? " checked='checked'" : "";
 
             sbRadioHtml.Append("<div class='inlineblock rightspace'>");
-            sbRadioHtml.Append("<input type='radio' name='div" + strID + "' id='radio_div" + strID + "_" + sLang + "' value='" + drI["value"] + "' " + sValue + disabled + ">");
+            sbRadioHtml.Append("<input type='radio' name='div" + strID + "' id='radio_div" + strID + "_" + sLang + "' value='" + drI["value"] + "' " + sChecked + disabled + ">");
             sbRadioHtml.Append("<label for='radio_div" + strID + "_" + sLang + "'>" + localizedValue(strType + "_" + drI["value"], "l10n_Word_BSC") + "</label>");
             sbRadioHtml.Append("</div>");
         }
 
         if (bother)
         {
-            sValue = sbRadioHtml.ToString().IndexOf("checked='checked'") == -1 && strSelectValue != "" ? " checked='checked'" : "";
-            disabled = sValue == "" ? " disabled='disabled'" : disabled;
+            sChecked = sbRadioHtml.ToString().IndexOf("checked='checked'") == -1 && strSelectValue != "" ? " checked='checked'" : "";
+            disabled = sChecked == "" ? " disabled='disabled'" : disabled;
             othermaxlength = iothermaxlength > 0 ? " maxlength='" + iothermaxlength + "'" : "";
             sbRadioHtml.Append("<div class='inlineblock rightspace'>");
-            sbRadioHtml.Append("<input type='radio' name='div" + strID + "' id='radio_div" + strID + "_other' " + sValue + disabled + ">");
-            sbRadioHtml.Append("<input mainid='radio_div" + strID + "_other' class='other' type='text' value='" + (sValue == "" ? "" : System.Web.HttpUtility.HtmlAttributeEncode(strSelectValue)) + "' " + othermaxlength + (bdisabled ? " disabled='disabled'" : "") + " maxlength='" + iothermaxlength + "'>");
+            sbRadioHtml.Append("<input type='radio' name='div" + strID + "' id='radio_div" + strID + "_other' " + sChecked + disabled + ">");
+            sbRadioHtml.Append("<input mainid='radio_div" + strID + "_other' class='other' type='text' value='" + (sChecked == "" ? "" : System.Web.HttpUtility.HtmlAttributeEncode(strSelectValue)) + "' " + othermaxlength + (bdisabled ? " disabled='disabled'" : "") + " maxlength='" + iothermaxlength + "'>");
             sbRadioHtml.Append("</div>");
         }
         sbRadioHtml.Append("</div>");
