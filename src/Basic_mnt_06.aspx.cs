@@ -193,7 +193,7 @@ public class Modules_Basic_mnt_Basic_mnt_06 : ProjBasePage
     }
     private string doSave()
     {
-        string p0 = GetQueryString<string>("selectSM_SURGERYID", "");
+        string sSurgeryID = GetQueryString<string>("selectSM_SURGERYID", "");
 
         DB db = DB.CreateDB(ProjSettings.GetSqlClientConnSettings(ProjSettings.DsnKinds.Data));
         try
@@ -215,7 +215,7 @@ public class Modules_Basic_mnt_Basic_mnt_06 : ProjBasePage
     private string GetMapHtml(string sValue)
     {
         StringBuilder sbRet = new StringBuilder();
-        DataTable dtItmes = new DataTable();
+        DataTable dtItems = new DataTable();
 
         sbRet.Append(@"
         <table class='GridView' style='table-layout:fixed'>
@@ -233,7 +233,7 @@ public class Modules_Basic_mnt_Basic_mnt_06 : ProjBasePage
         if (sValue.Split('@').Length == 3)
         {
             DataTable dtMenu = GetMenu();
-            dtItmes = GetContent();
+            dtItems = GetContent();
 
             dtMenu.Columns.Add("CP_ISVERIFIED");
             bool bGetFuncV = false;
@@ -248,8 +248,8 @@ public class Modules_Basic_mnt_Basic_mnt_06 : ProjBasePage
             // 取得執行權限
             if(!isadmin)
             {
-                string[] sTTL1 = m_Basic.GetCompetence(UserInfo.GetCurrent().login_Authority).Split(',');
-                if (sTTL1[1].ToUpper() == "V")
+                string[] sCompetence = m_Basic.GetCompetence(UserInfo.GetCurrent().login_Authority).Split(',');
+                if (sCompetence[1].ToUpper() == "V")
                 {
                     bGetFuncV = true;
                 }
@@ -280,8 +280,8 @@ public class Modules_Basic_mnt_Basic_mnt_06 : ProjBasePage
         sbRet.Append("</table>");
 
         //the definition of Comparison
-        sbRet.Append("<input type='hidden' id='hidCP_CID' value='" + string.Join(",", Array.ConvertAll<DataRow, string>(dtItmes.Select(),
-            dr => (dr["CP_COMPARISONID"].ToString()))) + "'>");
+        sbRet.Append("<input type='hidden' id='hidCP_CID' value='" + string.Join(",", Array.ConvertAll<DataRow, string>(dtItems.Select(),
+            dr => dr["CP_COMPARISONID"].ToString())) + "'>");
         return sbRet.ToString();
     }
     // <summary>
