@@ -38,7 +38,7 @@ public class JobTests
     static string DoubleEncoded(string s) => Uri.EscapeDataString(WebUtility.UrlEncode(s));
 
     [Fact]
-    public void Job1_FormOfTheSurgeryWithItsSavedValues()
+    public void FormOfTheSurgeryWithItsSavedValues()
     {
         string f = Form(Surgery1);
         foreach (string form in new[] { "PreAssessment", "AnesthesiaRecord", "Recovery" })
@@ -58,7 +58,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job2_SurgeryIdFoundFromTransIdAndOpNo()
+    public void SurgeryIdFoundFromTransIdAndOpNo()
     {
         string f = Detail("transid=T002&opno=OP002");
         Assert.Contains("linkid='divSGYRecovery'", f);
@@ -69,7 +69,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job3_QryDetailAnswersWithTheFormAlone()
+    public void QryDetailAnswersWithTheFormAlone()
     {
         string f = Detail(Surgery1);
         Assert.StartsWith("<div class='menu'><ul>", f);
@@ -77,7 +77,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job4_SurgeryWithoutRecordGivesEmptyValues()
+    public void SurgeryWithoutRecordGivesEmptyValues()
     {
         string f = Detail("surgeryid=S01&transid=T999&opno=OP999");
         Assert.Contains("linkid='divSGYAnesthesiaRecord'", f);
@@ -87,7 +87,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job5_SignInFirstFor05Only()
+    public void SignInFirstFor05Only()
     {
         var c = Client();
         var r = c.GetAsync(Page05 + "?" + Surgery1).Result;
@@ -101,7 +101,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job6_GridAndSurgeryFormSettings()
+    public void GridAndSurgeryFormSettings()
     {
         string p = Get(Client(), Page06 + "?order=" + DoubleEncoded(" order by [Trans_ID]") + "&column=" + DoubleEncoded("[Trans_ID],[Function]"));
         Assert.Equal(Page06, Attr(p, "url"));
@@ -115,13 +115,13 @@ public class JobTests
     }
 
     [Fact]
-    public void Job7_UpdateAnswersSaved()
+    public void UpdateAnswersSaved()
     {
         Assert.Equal("{\"kind\":\"Ok\",\"message\":\"@l10n_Common.saveSuccess@\"}", Get(Client(), Page06 + "?action=doUpdate&selectSM_SURGERYID=S01"));
     }
 
     [Fact]
-    public void Job8_MapOfTheFormsForAnAdministrator()
+    public void MapOfTheFormsForAnAdministrator()
     {
         string m = Map("hospital=H1&groups=staff,root");
         Assert.Equal(3, Regex.Matches(m, "<input type='button' class='btnVerify ").Count);
