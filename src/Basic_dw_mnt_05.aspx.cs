@@ -60,7 +60,7 @@ public class Modules_Basic_dw_Basic_dw_mnt_05 : ProjBasePage
     private string GetSurgeryHtml()
     {        
         StringBuilder sbRet = new StringBuilder();
-        DataTable dtReturn = new DataTable();
+        DataTable dtColumns = new DataTable();
         DataTable dtItem = new DataTable();
 
         string sSurgeryID = m_SurgeryID;
@@ -71,10 +71,10 @@ public class Modules_Basic_dw_Basic_dw_mnt_05 : ProjBasePage
         }
 
         // 判斷狀態
-        dtReturn = m_Basic.GetSurgeryColumns(sSurgeryID, ref dtItem);
+        dtColumns = m_Basic.GetSurgeryColumns(sSurgeryID, ref dtItem);
 
         // 找出已驗證的table
-        string sReturn = m_Basic.GetVerifyTables(m_HOSPITAL_ID, m_TransID, m_OperativeNo);
+        string sVerifyTables = m_Basic.GetVerifyTables(m_HOSPITAL_ID, m_TransID, m_OperativeNo);
 
         // 取得資料
         DataRow drSurgeryDef = GetSurgeryData(m_HOSPITAL_ID, m_TransID, m_OperativeNo);
@@ -93,12 +93,12 @@ public class Modules_Basic_dw_Basic_dw_mnt_05 : ProjBasePage
         {
             // 判斷是否停用
             bool bdisabled = false;
-            if (("," + sReturn + ",").Contains("," + drI["CP_TABLENAME"].ToString() + ","))
+            if (("," + sVerifyTables + ",").Contains("," + drI["CP_TABLENAME"].ToString() + ","))
             {
                 bdisabled = true;
             }
 
-            DataView dv = dtReturn.DefaultView;
+            DataView dv = dtColumns.DefaultView;
             dv.RowFilter = "CP_TABLENAME='" + drI["CP_TABLENAME"] + "'";
             if (dv.Count > 0)
             {
